@@ -12,6 +12,8 @@ using NationalInstruments.Skyline.SkylineUtilities;
 using NationalInstruments.Skyline.SkylineUtilities.SystemsManagement;
 using NationalInstruments.Skyline.TagRuleEngine.DataObjects;
 using Error = NationalInstruments.Skyline.MessageBus.Error;
+using FilterDefinition = NationalInstruments.Skyline.Alarms.AlarmInstanceMessages.FilterDefinition;
+using Filters = NationalInstruments.Skyline.Alarms.AlarmInstanceMessages.Filters;
 
 namespace NationalInstruments.Skyline.TagRuleEngine
 {

@@ -281,7 +281,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
 
         public TagRuleEngineQueryRulesResponse QueryRules(TagRuleEngineQueryRulesRequest request)
         {
-            return QueryRules(request, null);
+            return QueryRules(request, (IEnumerable<ResourceId>)null);
         }
 
         public ResultTuple<HttpDeleteRulesResponse> DeleteRules(TagRuleEngineDeleteRulesRequest request, AuthResult authResult)

@@ -25,9 +25,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Http.Requests
         /// <returns></returns>
         public TagRuleEngineDeleteRulesRequest ToAmqpDeleteRulesRequest(string id)
         {
-            // A Default option is replaced with DeleteAllInstances. This mutates the request
+            // A default (None) option is replaced with DeleteAllInstances. This mutates the request
             // object, so the property reads DeleteAllInstances after the call.
-            if (DeletionOption == DeletionOption.Default)
+            if (DeletionOption == DeletionOption.None)
             {
                 DeletionOption = DeletionOption.DeleteAllInstances;
             }

@@ -32,9 +32,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Http.Requests
         /// <returns></returns>
         public TagRuleEngineDeleteRulesRequest ToAmqpDeleteRulesRequest()
         {
-            // A Default option becomes DeleteAllInstances. The request object itself is changed,
+            // A default (None) option becomes DeleteAllInstances. The request object itself is changed,
             // and later reads of the property see the new value.
-            if (DeletionOption == DeletionOption.Default)
+            if (DeletionOption == DeletionOption.None)
             {
                 DeletionOption = DeletionOption.DeleteAllInstances;
             }

@@ -1,0 +1,114 @@
+// Stand-in for the message library of the web server's HTTP messages (not available here).
+using System;
+using System.Collections.Generic;
+using System.Text;
+using NationalInstruments.Skyline.MessageBus;
+using NationalInstruments.Skyline.MessageBus.Interfaces;
+using Newtonsoft.Json;
+
+namespace NationalInstruments.Skyline.SkylineMessageLibrary.HttpMessages
+{
+    public class HttpRequestBody
+    {
+        [JsonProperty("method")]
+        public string Method { get; set; }
+
+        /// <summary>The URL path without the leading slash, e.g. nitagrule/v1/rules.</summary>
+        [JsonProperty("path")]
+        public string Path { get; set; }
+
+        [JsonProperty("headers")]
+        public Dictionary<string, string> Headers { get; set; } = new Dictionary<string, string>();
+
+        [JsonProperty("body")]
+        public string Body { get; set; }
+    }
+
+    /// <summary>An HTTP request that the web server hands to a service over the bus.</summary>
+    [Message(Name = Name)]
+    public class HttpRequest : RequestMessage
+    {
+        public const string Name = "HttpRequest";
+
+        public HttpRequest(GenericMessage message)
+            : base(message)
+        {
+            Content = JsonConvert.DeserializeObject<HttpRequestBody>(BodyString ?? "{}") ?? new HttpRequestBody();
+        }
+
+        public HttpRequest(string routingParam, HttpRequestBody content)
+            : base(Name, "application/json", routingParam)
+        {
+            Content = content;
+        }
+
+        [JsonIgnore]
+        public HttpRequestBody Content { get; }
+
+        /// <summary>A header's value, matched case-insensitively, or null.</summary>
+        public string GetHeader(string name)
+        {
+            foreach (var header in Content.Headers ?? new Dictionary<string, string>())
+            {
+                if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return header.Value;
+                }
+            }
+
+            return null;
+        }
+
+        protected override byte[] GetMessageBodyAsBytes() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Content));
+    }
+
+    public class HttpResponseBody
+    {
+        [JsonProperty("statusCode")]
+        public int StatusCode { get; set; }
+
+        [JsonProperty("contentType")]
+        public string ContentType { get; set; }
+
+        [JsonProperty("body")]
+        public string Body { get; set; }
+    }
+
+    /// <summary>The reply to an <see cref="HttpRequest"/> that the web server writes back.</summary>
+    [Message(Name = Name)]
+    public class HttpResponse : ResponseMessage
+    {
+        public const string Name = "HttpResponse";
+
+        public HttpResponse(GenericMessage message)
+            : base(message)
+        {
+            Content = JsonConvert.DeserializeObject<HttpResponseBody>(BodyString ?? "{}") ?? new HttpResponseBody();
+        }
+
+        public HttpResponse(IRoutingSource request, HttpResponseBody content)
+            : base(Name, "application/json", request.ReplyTo)
+        {
+            CorrelationId = request.CorrelationId;
+            Content = content;
+        }
+
+        [JsonIgnore]
+        public HttpResponseBody Content { get; }
+
+        protected override byte[] GetMessageBodyAsBytes() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Content));
+    }
+
+    public static class MessageExtensions
+    {
+        public static HttpRequest ToHttpRequest(this GenericMessage generic)
+        {
+            return generic.MessageName == HttpRequest.Name ? new HttpRequest(generic) : null;
+        }
+
+        public static HttpResponse ToHttpResponse(this GenericMessage generic)
+        {
+            return generic.MessageName == HttpResponse.Name ? new HttpResponse(generic) : null;
+        }
+    }
+}
