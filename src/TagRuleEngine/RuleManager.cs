@@ -775,12 +775,12 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 return getRuleResult;
             }
 
-            // Failing auth fails the read operation with Invalid Resource UID instead of Unauthorized, as we do not wish to disclose the
+            // Failing auth fails the read operation as not found instead of Unauthorized, as we do not wish to disclose the
             // the existence of resources to unauthorized users
             var error = Authorization.ValidateAuth(authResult, getRuleResult.Result.Workspace, AuthorizationActions.Read, true);
             if (error != null)
             {
-                return new ResultTuple<RuleRecord>(error);
+                return new ResultTuple<RuleRecord>(new Error(ErrorCodes.TagRuleEngineRuleNotFound, id));
             }
 
             return getRuleResult;
@@ -794,12 +794,12 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 return getRuleResult;
             }
 
-            // Failing auth fails the read operation with Invalid Resource UID instead of Unauthorized, as we do not wish to disclose the
+            // Failing auth fails the read operation as not found instead of Unauthorized, as we do not wish to disclose the
             // the existence of resources to unauthorized users
             var error = Authorization.ValidateAuth(authResult, getRuleResult.Result.Workspace, resourceChecker, true);
             if (error != null)
             {
-                return new ResultTuple<RuleRecord>(error);
+                return new ResultTuple<RuleRecord>(new Error(ErrorCodes.TagRuleEngineRuleNotFound, id));
             }
 
             return getRuleResult;
