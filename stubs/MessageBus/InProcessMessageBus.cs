@@ -22,7 +22,7 @@ namespace NationalInstruments.Skyline.MessageBus
         public static InProcessMessageBus Default { get; } = new InProcessMessageBus();
 
         /// <summary>How long a synchronous request waits for its reply.</summary>
-        public TimeSpan ReplyTimeout { get; set; } = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan ReplyTimeout = TimeSpan.FromSeconds(10);
 
         internal void Join(MessageSubscriber queue) => _queues[queue.QueueName] = queue;
 

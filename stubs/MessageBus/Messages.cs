@@ -53,9 +53,6 @@ namespace NationalInstruments.Skyline.MessageBus
         /// <summary>Set by the receiving subscriber from the header's key.</summary>
         public AuthResult AuthResult { get; set; }
 
-        /// <summary>True when the sender is a LabVIEW client: its bodies are in LabVIEW form.</summary>
-        public bool LabviewClient { get; set; }
-
         public string BodyString => BodyBytes == null ? null : Encoding.UTF8.GetString(BodyBytes);
 
         public GenericMessage Copy()

@@ -146,8 +146,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
                     : messageName.EndsWith("Request", StringComparison.Ordinal) ? MessageKind.Request : MessageKind.Routed,
                 RoutingParam = queue,
                 ContentType = "application/json",
-                BodyBytes = Encoding.UTF8.GetBytes(string.IsNullOrWhiteSpace(body) ? "{}" : body),
-                LabviewClient = labview
+                BodyBytes = Encoding.UTF8.GetBytes(string.IsNullOrWhiteSpace(body) ? "{}" : body)
             };
             message.Header.ApiKey = context.Request.Headers[HttpRouter.ApiKeyHeader];
             if (labview)

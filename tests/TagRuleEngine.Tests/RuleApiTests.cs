@@ -93,7 +93,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
         {
             var tag = Unique("query");
             var a = Create(NewRule($"{tag}.a.*", displayName: "Pump pressure", keywords: new[] { "k1", "k2" }, properties: new { site = "A" }));
-            var b = Create(NewRule($"{tag}.b.temperature", displayName: "Oven TEMPERATURE", keywords: new[] { "k1" }, properties: new { site = "B" }));
+            var b = Create(NewRule($"{tag}.b.temperature", displayName: "Oven TEMPERATURE", keywords: new[] { "k1" }, properties: new JObject { ["site"] = "B", ["line.$cell%"] = "7" }));
             var c = Create(NewRule($"{tag}.*.temperature", TestEnvironment.LabWorkspace, displayName: "lab temperature", properties: new { site = "A" }));
 
             string[] Query(object filter, string key = TestEnvironment.AdminKey) =>
@@ -103,6 +103,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
             Assert.Equal(Ids(b, c), Query(new { tagPath = $"{tag}.*", displayName = "temperature" }));
             Assert.Equal(Ids(a), Query(new { tagPath = $"{tag}.*", keywords = new[] { "k2", "k1" } }));
             Assert.Equal(Ids(a, c), Query(new { tagPath = $"{tag}.*", properties = new { site = "A" } }));
+            Assert.Equal(Ids(b), Query(new { tagPath = $"{tag}.*", properties = new JObject { ["line.$cell%"] = "7" } }));
+            Assert.Equal("7", (string)Get(b)["properties"]["line.$cell%"]);
             Assert.Equal(Ids(c), Query(new { tagPath = $"{tag}.*", workspaces = new[] { TestEnvironment.LabWorkspace } }));
             Assert.Equal(Ids(a, c), Query(new { tagPath = $"{tag}.a.temperature" }));
             Assert.Equal(Ids(b, c), Query(new { tagPath = $"{tag}.b.temperature" }));
