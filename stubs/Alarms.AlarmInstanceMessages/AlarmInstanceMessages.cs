@@ -6,6 +6,7 @@ using NationalInstruments.Skyline.MessageBus;
 using NationalInstruments.Skyline.MessageBus.Interfaces;
 using NationalInstruments.Skyline.SkylineMessageLibrary.AlarmsMessages;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace NationalInstruments.Skyline.Alarms.AlarmInstanceMessages
 {
@@ -34,9 +35,25 @@ namespace NationalInstruments.Skyline.Alarms.AlarmInstanceMessages
         Closed = 3
     }
 
+    /// <summary>Writes a transition type by the name of its outcome, whichever alias was set.</summary>
+    internal sealed class TransitionTypeConverter : StringEnumConverter
+    {
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteValue((AlarmTransitionType)value switch
+            {
+                AlarmTransitionType.Set => "SET",
+                AlarmTransitionType.Clear => "CLEAR",
+                AlarmTransitionType.Closed => "CLOSED",
+                _ => "NONE"
+            });
+        }
+    }
+
     public class AlarmTransition
     {
         [JsonProperty("transitionType")]
+        [JsonConverter(typeof(TransitionTypeConverter))]
         public AlarmTransitionType TransitionType { get; set; }
 
         [JsonProperty("occurredAt")]

@@ -79,7 +79,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
 
             _service.Ingest(tag, "48", DateTime.UtcNow);
             Alarms.Settle();
-            Assert.Equal(2, _service.For(id).Single()["transitions"].Count());
+            var transitions = _service.For(id).Single()["transitions"];
+            Assert.Equal(new[] { "SET", "SET" }, transitions.Select(t => (string)t["transitionType"]));
 
             _service.Ingest(tag, "40", DateTime.UtcNow);
             Assert.False((bool)_service.Await(id, i => !(bool)i[0]["active"]).Single()["active"]);
@@ -102,7 +103,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
         public void Creating_duplicating_and_updating_rules_evaluate_current_values_at_once()
         {
             var tag = Unique();
-            var other = Unique();
+            var other = "minion-9" + Unique().Substring(8);
             _service.Ingest(tag, "70", DateTime.UtcNow);
             _service.Ingest(other, "99", DateTime.UtcNow);
             Alarms.Settle();
@@ -120,7 +121,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
             var instances = _service.Await(id, i => i.Count == 2 && i.All(x => x["transitions"].Count() >= 1) && i.Count(x => (bool)x["active"]) == 1);
             Assert.False((bool)instances.Single(i => (string)i["alarmId"] == $"{id}.1.{tag}")["active"]);
             Assert.Equal("CLOSED", (string)instances.Single(i => (string)i["alarmId"] == $"{id}.1.{tag}")["transitions"].Last()["transitionType"]);
-            Assert.True((bool)instances.Single(i => (string)i["alarmId"] == $"{id}.2.{other}")["active"]);
+            var moved = instances.Single(i => (string)i["alarmId"] == $"{id}.2.{other}");
+            Assert.True((bool)moved["active"]);
+            Assert.Equal("minion-9", (string)moved["properties"]["system"]);
         }
 
         [Fact]
