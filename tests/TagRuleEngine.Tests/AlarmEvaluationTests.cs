@@ -168,9 +168,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
                 tagDataType = "DATE_TIME",
                 conditions = new[] { new { setPoints = new[] { "00:00:00" }, comparator = "LESS_THAN_OR_EQUAL", deadband = "0" } }
             });
-            var soon = DateTime.UtcNow.AddSeconds(2).ToString("o");
+            var soon = DateTime.UtcNow.AddSeconds(4).ToString("o");
             _service.Ingest(tag, soon, DateTime.UtcNow, "DATE_TIME");
-            System.Threading.Thread.Sleep(2500);
+            System.Threading.Thread.Sleep(4500);
 
             _service.Send(HttpMethod.Post, "bus/TimerCallbackResponseRoutedMessage", body: new { token = "Someone.Else" });
             Alarms.Settle();
