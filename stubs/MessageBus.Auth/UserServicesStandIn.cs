@@ -125,9 +125,9 @@ namespace NationalInstruments.Skyline.MessageBus.Auth
         private void HandleHttpRequest(GenericMessage generic)
         {
             var request = generic.ToHttpRequest();
-            var path = request.Content.Path.Split('?')[0].Trim('/');
+            var path = request.Body.Path.Split('?')[0].Trim('/');
             HttpResponse response;
-            if (path != "niuser/v1/workspaces" || request.Content.Method != "POST")
+            if (path != "niuser/v1/workspaces" || request.Body.Method != "POST")
             {
                 response = HttpUtility.CreateHttpResponse(request, new Error(WebServicesErrorCodes.NotFound, path));
             }

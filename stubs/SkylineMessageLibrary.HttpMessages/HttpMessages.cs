@@ -1,7 +1,6 @@
 // Stand-in for the message library of the web server's HTTP messages (not available here).
 using System;
 using System.Collections.Generic;
-using System.Text;
 using NationalInstruments.Skyline.MessageBus;
 using NationalInstruments.Skyline.MessageBus.Interfaces;
 using Newtonsoft.Json;
@@ -21,34 +20,33 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.HttpMessages
         public Dictionary<string, string> Headers { get; set; } = new Dictionary<string, string>();
 
         [JsonProperty("body")]
-        public string Body { get; set; }
+        public string Text { get; set; }
     }
 
     /// <summary>An HTTP request that the web server hands to a service over the bus.</summary>
     [Message(Name = Name)]
-    public class HttpRequest : RequestMessage
+    public class HttpRequest : JsonRequest<HttpRequestBody>
     {
         public const string Name = "HttpRequest";
 
         public HttpRequest(GenericMessage message)
             : base(message)
         {
-            Content = JsonConvert.DeserializeObject<HttpRequestBody>(BodyString ?? "{}") ?? new HttpRequestBody();
         }
 
-        public HttpRequest(string routingParam, HttpRequestBody content)
-            : base(Name, "application/json", routingParam)
+        public HttpRequest(string routingParam, string method, string path, Dictionary<string, string> headers, string text)
+            : base(Name, routingParam)
         {
-            Content = content;
+            Body.Method = method;
+            Body.Path = path;
+            Body.Headers = headers;
+            Body.Text = text;
         }
-
-        [JsonIgnore]
-        public HttpRequestBody Content { get; }
 
         /// <summary>A header's value, matched case-insensitively, or null.</summary>
         public string GetHeader(string name)
         {
-            foreach (var header in Content.Headers ?? new Dictionary<string, string>())
+            foreach (var header in Body.Headers ?? new Dictionary<string, string>())
             {
                 if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
                 {
@@ -58,8 +56,6 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.HttpMessages
 
             return null;
         }
-
-        protected override byte[] GetMessageBodyAsBytes() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Content));
     }
 
     public class HttpResponseBody
@@ -71,32 +67,27 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.HttpMessages
         public string ContentType { get; set; }
 
         [JsonProperty("body")]
-        public string Body { get; set; }
+        public string Text { get; set; }
     }
 
     /// <summary>The reply to an <see cref="HttpRequest"/> that the web server writes back.</summary>
     [Message(Name = Name)]
-    public class HttpResponse : ResponseMessage
+    public class HttpResponse : JsonResponse<HttpResponseBody>
     {
         public const string Name = "HttpResponse";
 
         public HttpResponse(GenericMessage message)
             : base(message)
         {
-            Content = JsonConvert.DeserializeObject<HttpResponseBody>(BodyString ?? "{}") ?? new HttpResponseBody();
         }
 
-        public HttpResponse(IRoutingSource request, HttpResponseBody content)
-            : base(Name, "application/json", request.ReplyTo)
+        public HttpResponse(IRoutingSource request, int statusCode, string contentType, string text)
+            : base(Name, request)
         {
-            CorrelationId = request.CorrelationId;
-            Content = content;
+            Body.StatusCode = statusCode;
+            Body.ContentType = contentType;
+            Body.Text = text;
         }
-
-        [JsonIgnore]
-        public HttpResponseBody Content { get; }
-
-        protected override byte[] GetMessageBodyAsBytes() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Content));
     }
 
     public static class MessageExtensions

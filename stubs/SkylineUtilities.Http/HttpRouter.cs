@@ -77,7 +77,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
         /// <summary>Runs the matching route: 404 when no template matches, 405 when only the method differs.</summary>
         public HttpResponse ExecuteRoute(HttpRequest request)
         {
-            var path = (request.Content.Path ?? string.Empty).Split('?')[0].Trim('/');
+            var path = (request.Body.Path ?? string.Empty).Split('?')[0].Trim('/');
             var methodMatched = false;
             foreach (var route in _routes)
             {
@@ -87,7 +87,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
                     continue;
                 }
 
-                if (!string.Equals(route.Method.ToString(), request.Content.Method, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(route.Method.ToString(), request.Body.Method, StringComparison.OrdinalIgnoreCase))
                 {
                     methodMatched = true;
                     continue;
@@ -105,13 +105,13 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
                 }
                 catch (Exception ex)
                 {
-                    _traceLogger.Error($"Unhandled exception in {request.Content.Method} {path}: {ex}");
+                    _traceLogger.Error($"Unhandled exception in {request.Body.Method} {path}: {ex}");
                     return HttpUtility.CreateHttpResponse(request, new Error(SkylineErrorCodes.InternalServiceError));
                 }
             }
 
             return methodMatched
-                ? HttpUtility.CreateHttpResponse(request, new Error(WebServicesErrorCodes.MethodNotAllowed, request.Content.Method, path))
+                ? HttpUtility.CreateHttpResponse(request, new Error(WebServicesErrorCodes.MethodNotAllowed, request.Body.Method, path))
                 : HttpUtility.CreateHttpResponse(request, new Error(WebServicesErrorCodes.NotFound, path));
         }
 

@@ -47,8 +47,11 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
 
         public static HttpResponse CreateHttpResponse(HttpRequest request, HttpError error, HttpStatusCode status)
         {
-            return Create(request, status, new Dictionary<string, HttpError> { ["error"] = error });
+            return Create(request, status, ErrorBody(error));
         }
+
+        /// <summary>The body of an error reply: {"error": ...}.</summary>
+        public static object ErrorBody(HttpError error) => new Dictionary<string, HttpError> { ["error"] = error };
 
         public static ResultTuple<T> DeserializeRequest<T>(HttpRequest request) => DeserializeRequest<T>(request, false);
 
@@ -57,9 +60,9 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
         {
             try
             {
-                var body = string.IsNullOrWhiteSpace(request.Content.Body)
+                var body = string.IsNullOrWhiteSpace(request.Body.Text)
                     ? default
-                    : JsonConvert.DeserializeObject<T>(request.Content.Body, JsonSettings);
+                    : JsonConvert.DeserializeObject<T>(request.Body.Text, JsonSettings);
                 if (body == null && !allowEmptyBody)
                 {
                     return new ResultTuple<T>(new Error(WebServicesErrorCodes.InvalidRequestBody, "the body is empty."));
@@ -75,12 +78,8 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
 
         private static HttpResponse Create(HttpRequest request, HttpStatusCode status, object body)
         {
-            return new HttpResponse(request, new HttpResponseBody
-            {
-                StatusCode = (int)status,
-                ContentType = body == null ? null : "application/json",
-                Body = body == null ? null : JsonConvert.SerializeObject(body, JsonSettings)
-            });
+            return new HttpResponse(request, (int)status, body == null ? null : "application/json",
+                body == null ? null : JsonConvert.SerializeObject(body, JsonSettings));
         }
     }
 

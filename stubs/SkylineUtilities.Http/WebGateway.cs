@@ -112,13 +112,8 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
                 return;
             }
 
-            var request = new HttpRequest(queue, new HttpRequestBody
-            {
-                Method = context.Request.HttpMethod,
-                Path = path + context.Request.Url.Query,
-                Headers = context.Request.Headers.AllKeys.ToDictionary(k => k, k => context.Request.Headers[k]),
-                Body = body
-            }).ToGenericMessage();
+            var request = new HttpRequest(queue, context.Request.HttpMethod, path + context.Request.Url.Query,
+                context.Request.Headers.AllKeys.ToDictionary(k => k, k => context.Request.Headers[k]), body).ToGenericMessage();
             var reply = _bus.Request(request)?.ToHttpResponse();
             if (reply == null)
             {
@@ -126,7 +121,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
                 return;
             }
 
-            Write(context.Response, reply.Content.StatusCode, reply.Content.ContentType, reply.Content.Body);
+            Write(context.Response, reply.Body.StatusCode, reply.Body.ContentType, reply.Body.Text);
         }
 
         private void Publish(HttpListenerContext context, string messageName, string body)
@@ -169,7 +164,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.Http
             }
             else if (reply.Error != null)
             {
-                var error = JsonConvert.SerializeObject(new { error = new HttpError(reply.Error) }, HttpUtility.JsonSettings);
+                var error = JsonConvert.SerializeObject(HttpUtility.ErrorBody(new HttpError(reply.Error)), HttpUtility.JsonSettings);
                 Write(context.Response, (int)(reply.Error.Code?.HttpStatusCode ?? HttpStatusCode.InternalServerError), "application/json", error);
             }
             else
