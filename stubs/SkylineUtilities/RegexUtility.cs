@@ -17,8 +17,38 @@ namespace NationalInstruments.Skyline.SkylineUtilities
                 return false;
             }
 
-            var regex = "^" + Regex.Escape(pattern).Replace(@"\*", ".*") + "$";
-            return Regex.IsMatch(value, regex, RegexOptions.Singleline);
+            // Greedy matching that goes back to the last * on a mismatch; no regex is built, since
+            // the rule cache calls this for every rule and every ingested tag.
+            int p = 0, v = 0, star = -1, resume = 0;
+            while (v < value.Length)
+            {
+                if (p < pattern.Length && pattern[p] == '*')
+                {
+                    star = p++;
+                    resume = v;
+                }
+                else if (p < pattern.Length && pattern[p] == value[v])
+                {
+                    p++;
+                    v++;
+                }
+                else if (star >= 0)
+                {
+                    p = star + 1;
+                    v = ++resume;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+
+            while (p < pattern.Length && pattern[p] == '*')
+            {
+                p++;
+            }
+
+            return p == pattern.Length;
         }
 
         /// <summary>Replaces each &lt;key&gt; with its value (keys ignore case); unknown keys stay.</summary>
