@@ -59,6 +59,15 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.NotificationMessages
             }
         }
 
+        private static T Find<T>(List<T> items, Func<T, string> id, string value)
+            where T : class
+        {
+            lock (items)
+            {
+                return items.FirstOrDefault(i => id(i) == value);
+            }
+        }
+
         private static T Add<T>(List<T> items, T item, Action<T> assignId)
         {
             assignId(item);
@@ -84,9 +93,9 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.NotificationMessages
                     NotificationConfigurations = s.NotificationConfigurations.Select(c => new NotificationConfiguration
                     {
                         AddressGroupId = c.AddressGroupId,
-                        AddressGroup = Select(_addressGroups, g => g.Id, new List<string> { c.AddressGroupId }).FirstOrDefault(),
+                        AddressGroup = Find(_addressGroups, g => g.Id, c.AddressGroupId),
                         MessageTemplateId = c.MessageTemplateId,
-                        MessageTemplate = Select(_messageTemplates, t => t.Id, new List<string> { c.MessageTemplateId }).FirstOrDefault()
+                        MessageTemplate = Find(_messageTemplates, t => t.Id, c.MessageTemplateId)
                     }).ToList()
                 }).ToList();
             }
@@ -100,8 +109,8 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.NotificationMessages
             var strategy = request.Body.NotificationStrategy;
             var missing = strategy == null ? "it is missing."
                 : strategy.NotificationConfigurations?.Where(c =>
-                        !Select(_addressGroups, g => g.Id, null).Any(g => g.Id == c.AddressGroupId)
-                        || !Select(_messageTemplates, t => t.Id, null).Any(t => t.Id == c.MessageTemplateId))
+                        Find(_addressGroups, g => g.Id, c.AddressGroupId) == null
+                        || Find(_messageTemplates, t => t.Id, c.MessageTemplateId) == null)
                     .Select(c => $"configuration ({c.AddressGroupId}, {c.MessageTemplateId}) names an unknown address group or message template.")
                     .FirstOrDefault();
             var error = missing == null ? null : new Error(InvalidObject, "notification strategy", missing);

@@ -30,12 +30,8 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.TagIngestionMessages
             {
                 foreach (var update in broadcast.Updates.Where(u => u.Tag?.Path != null))
                 {
-                    var latest = update.Updates.OrderBy(u => u.Timestamp).LastOrDefault();
-                    if (_tags.TryGetValue(update.Tag, out var current) && (latest == null || (current != null && current.Timestamp > latest.Timestamp)))
-                    {
-                        latest = current;
-                    }
-
+                    _tags.TryGetValue(update.Tag, out var current);
+                    var latest = update.Updates.Prepend(current).Where(v => v != null).OrderBy(v => v.Timestamp).LastOrDefault();
                     _tags.Remove(update.Tag);
                     _tags[update.Tag] = latest;
                 }

@@ -53,7 +53,7 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.TagMessageObjects
                     Type = TypeOf(value);
                 }
 
-                Value = Format(Parse(Type, Convert.ToString(value is DateTime date ? date.ToString("o", CultureInfo.InvariantCulture) : value, CultureInfo.InvariantCulture)));
+                Value = Format(Parse(Type, Format(value)));
             }
         }
 
