@@ -132,8 +132,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine
 
             // Case-insensitive check for the minionId placeholder in either template; when neither
             // uses it, minionId only gets in if the instance properties already carry it.
-            if (rule.AlarmInstanceDisplayNameTemplate.ToUpperInvariant().Contains("<minionId>".ToUpperInvariant()) ||
-                rule.AlarmInstanceDescriptionTemplate.ToUpperInvariant().Contains("<minionId>".ToUpperInvariant()))
+            if ((rule.AlarmInstanceDisplayNameTemplate?.ToUpperInvariant().Contains("<minionId>".ToUpperInvariant()) ?? false) ||
+                (rule.AlarmInstanceDescriptionTemplate?.ToUpperInvariant().Contains("<minionId>".ToUpperInvariant()) ?? false))
             {
                 if (!templateSubstitutionDictionary.ContainsKey("minionId"))
                 {

@@ -151,6 +151,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             // Files are processed in the order the file system returns them. Notification objects
             // created by an earlier file are cached and reused by later files in the same load.
             var existingRuleFiles = _fileSystem.Directory.GetFiles(_predefinedRuleDirectoryPath);
+            var newWorkspacesCovered = true;
             foreach (var ruleFile in existingRuleFiles)
             {
                 try
@@ -172,7 +173,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                     {
                         if (newWorkspaces.Any())
                         {
-                            CreatePredefinedNotificationStrategiesAndRules(predefinedRuleFile, ruleFile, newWorkspaces, apiKey);
+                            newWorkspacesCovered &= CreatePredefinedNotificationStrategiesAndRules(predefinedRuleFile, ruleFile, newWorkspaces, apiKey);
                         }
                         else
                         {
@@ -212,9 +213,12 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 }
             }
 
-            // This runs after every file has been tried, so the new workspaces are recorded as
-            // covered whether or not each file succeeded for them.
-            _ruleManager.AddWorkspaceIdsWithPreviouslyCreatedPredefinedRules(newWorkspaces);
+            // This runs after every file has been tried. When a persisted file failed for the new
+            // workspaces, they are not recorded as covered, so the next load tries them again.
+            if (newWorkspacesCovered)
+            {
+                _ruleManager.AddWorkspaceIdsWithPreviouslyCreatedPredefinedRules(newWorkspaces);
+            }
         }
 
         private void PredefinedRuleCreationTimerElapsed(IEnumerable<AuthWorkspace> allWorkspaces)

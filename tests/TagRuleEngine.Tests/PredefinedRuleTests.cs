@@ -110,6 +110,17 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
                 Thread.Sleep(1000);
                 Assert.Equal(3, Predefined(environment, "cpu-high").Length);
                 Assert.Single(environment.Send(HttpMethod.Post, "bus/NotificationGetNotificationStrategiesRequest", body: new { }).Body["notificationStrategies"]);
+
+                var file = JObject.FromObject(RuleFile(new JObject[0], Rule("marker"), Rule(null), Rule("cpu-high")));
+                file["persisted"] = true;
+                WriteFile(environment, "rules.json", file);
+                var failed = (string)environment.Send(HttpMethod.Post, "niuser/v1/workspaces", body: new { name = "Failed line" }).Body["id"];
+                AwaitPredefined(environment, "marker", 1);
+                Thread.Sleep(1000);
+                file["rules"] = new JArray(Rule("cpu-high"));
+                WriteFile(environment, "rules.json", file);
+                environment.Send(HttpMethod.Post, "niuser/v1/workspaces", body: new { name = "Next line" });
+                Assert.Contains(failed, AwaitPredefined(environment, "cpu-high", 5).Select(r => (string)r["workspace"]));
             }
         }
 

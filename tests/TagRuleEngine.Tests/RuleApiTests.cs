@@ -82,6 +82,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
             _service.Send(HttpMethod.Put, $"nitagrule/v1/rules/{id}", body: new { searchPath = "minion-1.moved" });
             Assert.Equal("minion-1.moved", (string)Get(id)["searchPath"]);
             Assert.Equal(2, StoredVersion(id));
+            Assert.Equal(2, (int)_service.Send(HttpMethod.Post, "bus/TagRuleEngineGetRuleRequest", body: new { id }).Body["rule"]["version"]);
 
             var overBus = _service.Send(HttpMethod.Post, "bus/TagRuleEngineUpdateRuleRequest", body: new { id, updates = "DISABLED", disabled = true });
             Assert.Equal(HttpStatusCode.OK, overBus.Status);

@@ -55,6 +55,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
             Assert.Equal(AlarmTransitionType.None, Transition(inRange, DataType.Uint64, "21"));
             Assert.Equal(AlarmTransitionType.Clear, Transition(inRange, DataType.Uint64, "22"));
 
+            var deadbandAboveSetPoint = new RuleRecord(Rule(TagDataType.UInt64, Condition(Comparator.GreaterThan, "5").With(deadband: "10")));
+            Assert.Equal(AlarmTransitionType.None, Transition(deadbandAboveSetPoint, DataType.Uint64, "3"));
+
             var equal = new RuleRecord(Rule(TagDataType.Int, Condition(Comparator.Equal, "5").With(deadband: "3")));
             Assert.Equal(AlarmTransitionType.Set, Transition(equal, DataType.Int, "5"));
             Assert.Equal(AlarmTransitionType.Clear, Transition(equal, DataType.Int, "6"));

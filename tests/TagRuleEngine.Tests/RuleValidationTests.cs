@@ -49,6 +49,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
         {
             Assert.Equal("InvalidNumberOfSetPoints", ValidationError(Rule(TagDataType.Double, Condition(Comparator.InRange, "5"))));
             Assert.Equal("InvalidNumberOfSetPoints", ValidationError(Rule(TagDataType.Double, Condition(Comparator.GreaterThan, "5", "6"))));
+            Assert.Equal("InvalidNumberOfSetPoints", ValidationError(Rule(TagDataType.DateTime, Condition(Comparator.LessThanOrEqual))));
             Assert.Equal("InvalidSeverityLevel", ValidationError(Rule(TagDataType.Double, Condition(Comparator.GreaterThan, "5").With(severity: 5))));
 
             var record = new RuleRecord(Rule(TagDataType.Int, Condition(Comparator.OutOfRange, "20", "10").With(severity: 0)));

@@ -102,6 +102,9 @@ namespace NationalInstruments.Skyline.SkylineMessageLibrary.TagRuleEngineMessage
         [JsonProperty("workspace")]
         public string Workspace { get; set; }
 
+        [JsonProperty("version")]
+        public int Version { get; set; }
+
     }
 
     public class FilterDefinition

@@ -6,6 +6,7 @@ using NationalInstruments.Skyline.SkylineUtilities;
 using NationalInstruments.Skyline.TagRuleEngine.Errors;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
 {
@@ -45,10 +46,10 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
 
         public override void Initialize()
         {
-            // Assumes at least one set point exists, because Validate's count check has not run
-            // yet. A relative set point leaves the typed list empty, so the type check in Evaluate
-            // passes and the strategy supplies the set point.
-            if (RelativeDateTimeStrategy.IsRelativeValue(Condition.SetPoints[0]))
+            // Validate's count check has not run yet, so an empty list is read as absolute and
+            // left for Validate to reject. A relative set point leaves the typed list empty, so the
+            // type check in Evaluate passes and the strategy supplies the set point.
+            if (RelativeDateTimeStrategy.IsRelativeValue(Condition.SetPoints.FirstOrDefault()))
             {
                 _evaluationStrategy = new RelativeDateTimeStrategy();
                 Condition.TypedValueSetPoints = new List<TypedValue>();

@@ -160,7 +160,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                 AlarmInstanceDescriptionTemplate = AlarmInstanceDescriptionTemplate,
                 Properties = Properties,
                 Keywords = Keywords,
-                Workspace = Workspace
+                Workspace = Workspace,
+                Version = Version
             };
         }
 

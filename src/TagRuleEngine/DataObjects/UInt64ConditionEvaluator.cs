@@ -29,9 +29,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
 
         protected override ulong Difference(ulong setPoint, ulong deadband)
         {
-            // A deadband larger than the set point wraps to a very large value rather than going
-            // negative.
-            return setPoint - deadband;
+            // A deadband larger than the set point stops at zero, the lowest unsigned value,
+            // rather than wrapping to a very large value.
+            return setPoint > deadband ? setPoint - deadband : ulong.MinValue;
         }
 
         protected override bool Equal(ulong value, ulong setPoint)
