@@ -107,7 +107,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 instanceProperties["minionId"] = tag.Path.GetMinionIdFromTagPath();
             }
 
-            var expansionProperties = new Dictionary<string, string>(rule.Properties);
+            var expansionProperties = new Dictionary<string, string>(rule.Properties ?? new Dictionary<string, string>());
             expansionProperties["nitagruleRuleId"] = rule.Id;
             expansionProperties["nitagruleRuleVersion"] = rule.Version.ToString(CultureInfo.InvariantCulture);
 
@@ -126,7 +126,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             }
 
             // Rule keywords come first, and duplicates are dropped.
-            var keywords = rule.Keywords.Concat(tag.Keywords).Distinct().ToList();
+            var keywords = (rule.Keywords ?? new List<string>()).Concat(tag.Keywords).Distinct().ToList();
 
             var minionIdFromTagPath = TagPathUtilities.GetMinionIdFromTagPath(tag.Path);
 

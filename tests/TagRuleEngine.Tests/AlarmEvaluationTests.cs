@@ -85,7 +85,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.Tests
             _service.Ingest(tag, "40", DateTime.UtcNow);
             Assert.False((bool)_service.Await(id, i => !(bool)i[0]["active"]).Single()["active"]);
 
-            _service.Send(HttpMethod.Put, $"nitagrule/v1/rules/{id}", body: new { alarmInstanceDisplayNameTemplate = (string)null });
+            _service.Send(HttpMethod.Put, $"nitagrule/v1/rules/{id}", body: new { alarmInstanceDisplayNameTemplate = (string)null, keywords = (string[])null, properties = (object)null });
             _service.Ingest(tag, "70", DateTime.UtcNow);
             _service.Await(id, i => i.Any(x => (bool)x["active"] && (string)x["displayName"] == tag));
         }
