@@ -55,8 +55,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             RuleEvaluationResult ruleEvaluationResult,
             string apiKey)
         {
-            // NotActive results produce no request at all.
-            if (ruleEvaluationResult.TransitionType == Alarms.AlarmInstanceMessages.AlarmTransitionType.NotActive)
+            // None results produce no request at all.
+            if (ruleEvaluationResult.TransitionType == Alarms.AlarmInstanceMessages.AlarmTransitionType.None)
             {
                 return;
             }

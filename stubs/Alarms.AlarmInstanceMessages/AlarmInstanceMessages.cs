@@ -10,50 +10,26 @@ using Newtonsoft.Json.Converters;
 
 namespace NationalInstruments.Skyline.Alarms.AlarmInstanceMessages
 {
-    /// <summary>
-    /// What a transition does to an alarm instance. Evaluators of different tag types name the same
-    /// three outcomes differently, so those names share a value: raise (Set), clear (Clear), and
-    /// nothing to do (None).
-    /// </summary>
+    /// <summary>What a transition does to an alarm instance.</summary>
     public enum AlarmTransitionType
     {
         [EnumMember(Value = "NONE")]
         None = 0,
-        NotActive = None,
 
         [EnumMember(Value = "SET")]
         Set = 1,
-        Triggers = Set,
-        NotNormalToHigh = Set,
 
         [EnumMember(Value = "CLEAR")]
         Clear = 2,
-        Clears = Clear,
-        HighToNormal = Clear,
 
         [EnumMember(Value = "CLOSED")]
         Closed = 3
     }
 
-    /// <summary>Writes a transition type by the name of its outcome, whichever alias was set.</summary>
-    internal sealed class TransitionTypeConverter : StringEnumConverter
-    {
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-        {
-            writer.WriteValue((AlarmTransitionType)value switch
-            {
-                AlarmTransitionType.Set => "SET",
-                AlarmTransitionType.Clear => "CLEAR",
-                AlarmTransitionType.Closed => "CLOSED",
-                _ => "NONE"
-            });
-        }
-    }
-
     public class AlarmTransition
     {
         [JsonProperty("transitionType")]
-        [JsonConverter(typeof(TransitionTypeConverter))]
+        [JsonConverter(typeof(StringEnumConverter))]
         public AlarmTransitionType TransitionType { get; set; }
 
         [JsonProperty("occurredAt")]

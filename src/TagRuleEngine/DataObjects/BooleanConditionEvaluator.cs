@@ -28,7 +28,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
         public override DataType DataType => DataType.Bool;
         
         /// <summary>
-        /// Returns only Triggers or Clears, never None, so a boolean alarm flips on every change of
+        /// Returns only Set or Clear, never None, so a boolean alarm flips on every change of
         /// the value against the set point.
         /// </summary>
         protected override ResultTuple<AlarmTransitionType> EvaluateCore(TypedValue value)
@@ -41,15 +41,15 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                 case Comparator.Equal:
                     if (value.Boolean != setPoint)
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
-                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                 case Comparator.NotEqual:
                     if (value.Boolean == setPoint)
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
-                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                 default:
                     // Reached only when Comparator bypassed validation, so the error is reported
                     // in the result rather than thrown.

@@ -123,8 +123,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
         /// </summary>
         /// <param name="timestampedValue">The value to evaluate. This value can only be null if the comparator is
         /// <see cref="Comparator.None"/>.</param>
-        /// <returns><see cref="AlarmTransitionType.Triggers"/> if the value satisfies the condition, <see cref="AlarmTransitionType.None"/> if the
-        /// value does not satisfy the comparator, but does satisfy the deadband., and <see cref="AlarmTransitionType.Clears"/> if the value
+        /// <returns><see cref="AlarmTransitionType.Set"/> if the value satisfies the condition, <see cref="AlarmTransitionType.None"/> if the
+        /// value does not satisfy the comparator, but does satisfy the deadband., and <see cref="AlarmTransitionType.Clear"/> if the value
         /// doesn't satisfy the condition.</returns>
         public ResultTuple<AlarmTransitionType> Evaluate(TimestampedValueWithAggregate timestampedValue)
         {

@@ -81,12 +81,12 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                     // Equality counts as raised, so a value exactly at the set point raises the
                     // alarm.
                     return value.DateTime <= setpoint
-                        ? new ResultTuple<AlarmTransitionType>(AlarmTransitionType.NotNormalToHigh)
-                        : new ResultTuple<AlarmTransitionType>(AlarmTransitionType.HighToNormal);
+                        ? new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set)
+                        : new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                 case Comparator.GreaterThanOrEqual:
                     return value.DateTime >= setpoint
-                        ? new ResultTuple<AlarmTransitionType>(AlarmTransitionType.NotNormalToHigh)
-                        : new ResultTuple<AlarmTransitionType>(AlarmTransitionType.HighToNormal);
+                        ? new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set)
+                        : new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                 default:
                     return new ResultTuple<AlarmTransitionType>(new Error(ErrorCodes.TagRuleEngineInvalidComparator, Condition.TagDataType.ToString()));
             }

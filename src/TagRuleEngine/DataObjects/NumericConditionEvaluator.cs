@@ -84,58 +84,58 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                 case Comparator.Equal:
                     if (Equal(value, setPoint))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
-                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                 case Comparator.NotEqual:
                     if (NotEqual(value, setPoint))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
-                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                    return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                 case Comparator.GreaterThan:
                     if (GreaterThan(value, setPoint))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
                     // Clears only once the value drops to setPoint minus deadband; between there
                     // and the set point the state holds. For example, with set point 100 and
-                    // deadband 5, 97 gives None and 95 gives Clears.
+                    // deadband 5, 97 gives None and 95 gives Clear.
                     if (LessThanOrEqual(value, Difference(setPoint, deadband)))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
                     return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.None);
                 case Comparator.GreaterThanOrEqual:
                     if (GreaterThanOrEqual(value, setPoint))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
                     if (LessThan(value, Difference(setPoint, deadband)))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
                     return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.None);
                 case Comparator.LessThan:
                     if (LessThan(value, setPoint))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
                     // Mirrors GreaterThan: with set point 10 and deadband 2, 11 gives None and 12
-                    // gives Clears.
+                    // gives Clear.
                     if (GreaterThanOrEqual(value, Sum(setPoint, deadband)))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
                     return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.None);
                 case Comparator.LessThanOrEqual:
                     if (LessThanOrEqual(value, setPoint))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
                     if (GreaterThan(value, Sum(setPoint, deadband)))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
                     return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.None);
                 case Comparator.InRange:
@@ -143,26 +143,26 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                     // end.
                     if (GreaterThanOrEqual(value, setPoint) && LessThanOrEqual(value, setPointEnd.Value))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
                     // The clear band widens the range by the deadband on each side. For a range of
-                    // 10 to 20 with deadband 1, 9.5 gives None and 8 gives Clears.
+                    // 10 to 20 with deadband 1, 9.5 gives None and 8 gives Clear.
                     if (LessThan(value, Difference(setPoint, deadband)) || GreaterThan(value, Sum(setPointEnd.Value, deadband)))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
                     return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.None);
                 case Comparator.OutOfRange:
                     if (LessThan(value, setPoint) || GreaterThan(value, setPointEnd.Value))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Triggers);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Set);
                     }
                     // Clears only inside the range narrowed by the deadband. For a range of 10 to
-                    // 20 with deadband 2, 11 gives None and 15 gives Clears; a deadband over half
+                    // 20 with deadband 2, 11 gives None and 15 gives Clear; a deadband over half
                     // the width means the value never clears.
                     if (GreaterThanOrEqual(value, Sum(setPoint, deadband)) && LessThanOrEqual(value, Difference(setPointEnd.Value, deadband)))
                     {
-                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clears);
+                        return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.Clear);
                     }
                     return new ResultTuple<AlarmTransitionType>(AlarmTransitionType.None);
                 default:
@@ -199,7 +199,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                 // Writes the normalized deadband back, so the stored string matches the value used
                 // in comparisons.
                 Condition.Deadband = Condition.TypedValueDeadband.Value;
-                // A negative deadband would reverse the clear band, making Clears fire before the
+                // A negative deadband would reverse the clear band, making Clear fire before the
                 // trigger threshold is crossed.
                 if (LessThan(GetValue(Condition.TypedValueDeadband), default(T)))
                 {
