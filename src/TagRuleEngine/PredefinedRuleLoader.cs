@@ -277,9 +277,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine
         {
             var notificationStrategyIds = new List<string>();
             errors = new List<Error>();
-            foreach (var ns in notificationStrategies)
+            foreach (var notificationStrategy in notificationStrategies)
             {
-                var response = CreateNotificationStrategy(ns, apiKey);
+                var response = CreateNotificationStrategy(notificationStrategy, apiKey);
                 if (response.HasError)
                 {
                     errors.Add(response.Error);
@@ -394,10 +394,10 @@ namespace NationalInstruments.Skyline.TagRuleEngine
 
             // An existing group with this predefined notification ID is reused, even if its
             // contents differ from the file.
-            if (_existingPredefinedAddressGroups.TryGetValue(predefinedNotificationId, out var existingAddressGroup2))
+            if (_existingPredefinedAddressGroups.TryGetValue(predefinedNotificationId, out var predefinedAddressGroup))
             {
                 // This address group already exists
-                return new ResultTuple<string>(existingAddressGroup2.Id);
+                return new ResultTuple<string>(predefinedAddressGroup.Id);
             }
 
             var request = new NotificationCreateAddressGroupRequest(notificationConfiguration.AddressGroup)
@@ -456,10 +456,10 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             }
 
             // An existing template with this predefined notification ID is reused unchanged.
-            if (_existingPredefinedMessageTemplates.TryGetValue(predefinedNotificationId, out var existingTemplate2))
+            if (_existingPredefinedMessageTemplates.TryGetValue(predefinedNotificationId, out var predefinedTemplate))
             {
                 // This message template already exists
-                return new ResultTuple<string>(existingTemplate2.Id);
+                return new ResultTuple<string>(predefinedTemplate.Id);
             }
 
             var request = new NotificationCreateMessageTemplateRequest(notificationConfiguration.MessageTemplate)
@@ -609,14 +609,14 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 return updateError;
             }
 
-            foreach (var pd in predefinedRules)
+            foreach (var predefinedRule in predefinedRules)
             {
                 foreach (var workspace in workspaceIds)
                 {
                     // The same rule object is reused for every workspace by changing its workspace
                     // before each create.
-                    pd.Workspace = workspace;
-                    var createError = CreatePredefinedRule(pd, predefinedNotificationStrategyIds);
+                    predefinedRule.Workspace = workspace;
+                    var createError = CreatePredefinedRule(predefinedRule, predefinedNotificationStrategyIds);
                     if (createError is not null)
                     {
                         return createError;
@@ -625,7 +625,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
 
                 // The workspace is cleared after the last workspace. After an early return, the
                 // object keeps the last workspace tried.
-                pd.Workspace = null;
+                predefinedRule.Workspace = null;
             }
 
             return null;

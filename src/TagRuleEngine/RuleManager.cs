@@ -222,20 +222,20 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 request.Ids = request.Ids.Except(authorizationFailIds).ToList();
 
                 // Operate on all rules that can still be uniquely identified in the DB
-                List<RuleRecord> succeededRecords;
-                List<string> succeededRelevantIds;
-                List<string> succeededExpressions;
-                Error toggleError = _ruleStore.ToggleRules(request, out succeededRecords, out succeededRelevantIds, out succeededExpressions);
+                List<RuleRecord> modifiedRules;
+                List<string> toggledIds;
+                List<string> notFoundIds;
+                Error toggleError = _ruleStore.ToggleRules(request, out modifiedRules, out toggledIds, out notFoundIds);
 
                 // These IDs are reported as not found alongside any authorization failures.
-                foreach (string id in succeededExpressions)
+                foreach (string id in notFoundIds)
                 {
                     partialResultError.AddInnerError(new Error(ErrorCodes.TagRuleEngineRuleNotFound), "TagRule", id);
                 }
 
                 // Cache entries are refreshed for records the store did change, even when
                 // toggleError is returned below. This keeps the cache in step with the database.
-                foreach (RuleRecord record in succeededRecords)
+                foreach (RuleRecord record in modifiedRules)
                 {
                     _ruleCache.ReplaceCacheEntry(record);
                 }
@@ -247,7 +247,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                     return new ResultTuple<HttpToggleRulesResponse>(toggleError);
                 }
 
-                return new ResultTuple<HttpToggleRulesResponse>(new HttpToggleRulesResponse(succeededRelevantIds, succeededExpressions, partialResultError.InnerErrors.Any() ? partialResultError : null));
+                return new ResultTuple<HttpToggleRulesResponse>(new HttpToggleRulesResponse(toggledIds, notFoundIds, partialResultError.InnerErrors.Any() ? partialResultError : null));
             }
             finally
             {
@@ -323,10 +323,10 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 request.Ids = request.Ids.Except(authorizationFailIds).ToList();
 
                 // Operate on all rules that can still be uniquely identified in the DB
-                var error2 = _ruleStore.DeleteRules(request);
-                if (error2 != null)
+                var deleteError = _ruleStore.DeleteRules(request);
+                if (deleteError != null)
                 {
-                    return new ResultTuple<HttpDeleteRulesResponse>(error2);
+                    return new ResultTuple<HttpDeleteRulesResponse>(deleteError);
                 }
 
                 // Cache entries and locks are removed while the semaphores are still held. The

@@ -311,7 +311,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
             var conditionValue = (TypedValue)null;
             // We use a hash set to deduplicate the notification strategies for when the rule has set conditions with the same severity level
             // Which we currently favor returning a combination of notification strategy ids.
-            var notificationStategies = new HashSet<string>();
+            var notificationStrategies = new HashSet<string>();
             // -1 marks that no condition has set yet; it is overwritten on the first set
             // condition.
             int severityLevel = -1;
@@ -320,12 +320,12 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
             var inClear = true;
             // variable to mark that we found a condition that we want to set.
             var set = false;
-            foreach (var pair in eachCondition.OrderByDescending(t => t.SeverityLevel))
+            foreach (var conditionRecord in eachCondition.OrderByDescending(t => t.SeverityLevel))
             {
                 // Conditions are evaluated from highest to lowest severity.
                 // Once a set condition is found, only the conditions with the same severity level are still evaluated,
                 // so that their notification strategies are combined.
-                if (set && pair.SeverityLevel < severityLevel)
+                if (set && conditionRecord.SeverityLevel < severityLevel)
                 {
                     // The sort is descending, so once a lower severity appears no later condition
                     // can share the set severity. For example, with levels 3, 3, 2 and the first 3
@@ -333,25 +333,25 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
                     break;
                 }
 
-                var comparisonResult = pair.Evaluate(value);
+                var comparisonResult = conditionRecord.Evaluate(value);
 
                 // If a condition in the rule is evaluated to be true,
                 // store the condition into the alarm reason details
                 if (comparisonResult.Result == Alarm.AlarmTransitionType.Set)
                 {
                     // Even if there is multiple set conditions, we are storing the first condition that was triggered, that is in the highest priority.
-                    condition = condition ?? pair.ToString();
+                    condition = condition ?? conditionRecord.ToString();
 
                     // Even if there is multiple set conditions, we are storing the first condition value that was triggered, that is in the highest priority.
-                    conditionValue = conditionValue ?? pair.GetValue(value);
+                    conditionValue = conditionValue ?? conditionRecord.GetValue(value);
 
                     // Collect the notification strategies of every set condition at this severity level
-                    if (pair.NotificationStrategyIds != null)
+                    if (conditionRecord.NotificationStrategyIds != null)
                     {
-                        notificationStategies.UnionWith(pair.NotificationStrategyIds);
+                        notificationStrategies.UnionWith(conditionRecord.NotificationStrategyIds);
                     }
 
-                    severityLevel = pair.SeverityLevel;
+                    severityLevel = conditionRecord.SeverityLevel;
                     inClear = false;
                     set = true;
                 }
@@ -376,7 +376,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
             {
                 // The set result wins over any None results, and the notification ids are those of
                 // every set condition at the highest set severity.
-                return new ResultTuple<RuleEvaluationResult>(RuleEvaluationResult.CreateSetRuleEvaluationResult(condition, severityLevel, notificationStategies.ToList(), conditionValue));
+                return new ResultTuple<RuleEvaluationResult>(RuleEvaluationResult.CreateSetRuleEvaluationResult(condition, severityLevel, notificationStrategies.ToList(), conditionValue));
             }
 
             // Otherwise, there was no satisfied tag reason condition and no clear condition so we leave it as none.
