@@ -107,13 +107,9 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 instanceProperties["minionId"] = tag.Path.GetMinionIdFromTagPath();
             }
 
-            var expansionProperties = new Dictionary<string, string>(rule.Properties ?? new Dictionary<string, string>());
-            expansionProperties["nitagruleRuleId"] = rule.Id;
-            expansionProperties["nitagruleRuleVersion"] = rule.Version.ToString(CultureInfo.InvariantCulture);
-
-            // This is the same dictionary as expansionProperties, not a copy, so the entries added
-            // below also end up in the request's properties argument.
-            var templateSubstitutionDictionary = expansionProperties;
+            var templateSubstitutionDictionary = new Dictionary<string, string>(rule.Properties ?? new Dictionary<string, string>());
+            templateSubstitutionDictionary["nitagruleRuleId"] = rule.Id;
+            templateSubstitutionDictionary["nitagruleRuleVersion"] = rule.Version.ToString(CultureInfo.InvariantCulture);
 
             // Rule properties and the rule id and version win over tag and instance properties
             // with the same key, because instance entries are only added when the key is missing.

@@ -432,8 +432,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 return HttpUtility.CreateHttpResponse(request, apiRequestResult.Error, HttpStatusCode.BadRequest);
             }
 
-            var apiRequest = apiRequestResult.Result;
-            apiRequest = apiRequest ?? new HttpDeleteRuleRequest();
+            var apiRequest = apiRequestResult.Result ?? new HttpDeleteRuleRequest();
 
             var id = routeMatch.UriTemplateMatch.BoundVariables["id"];
             var deleteRulesResult = _ruleManager.DeleteRules(apiRequest.ToAmqpDeleteRulesRequest(id), authResult);

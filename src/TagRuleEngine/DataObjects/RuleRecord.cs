@@ -307,8 +307,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
             }
 
             // variables for the rule evaluation return
-            var condition = (string) null;
-            var conditionValue = (TypedValue)null;
+            string condition = null;
+            TypedValue conditionValue = null;
             // We use a hash set to deduplicate the notification strategies for when the rule has set conditions with the same severity level
             // Which we currently favor returning a combination of notification strategy ids.
             var notificationStrategies = new HashSet<string>();
