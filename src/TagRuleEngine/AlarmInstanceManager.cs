@@ -83,8 +83,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             // A null or empty transition value adds neither value nor valueType.
             if (!string.IsNullOrEmpty(transitionValue))
             {
-                instanceProperties.Add("value", transitionValue);
-                instanceProperties.Add("valueType", ruleEvaluationResult.TransitionValue.Type.GetEnumMemberValue());
+                instanceProperties.Add(RulePropertyConstants.TagValuePropertyKey, transitionValue);
+                instanceProperties.Add(RulePropertyConstants.TagValueTypePropertyKey, ruleEvaluationResult.TransitionValue.Type.GetEnumMemberValue());
             }
 
             // Properties refers to instanceProperties itself, so the minionId added below is still
@@ -108,8 +108,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             }
 
             var templateSubstitutionDictionary = new Dictionary<string, string>(rule.Properties ?? new Dictionary<string, string>());
-            templateSubstitutionDictionary["nitagruleRuleId"] = rule.Id;
-            templateSubstitutionDictionary["nitagruleRuleVersion"] = rule.Version.ToString(CultureInfo.InvariantCulture);
+            templateSubstitutionDictionary[RulePropertyConstants.RuleIdPropertyKey] = rule.Id;
+            templateSubstitutionDictionary[RulePropertyConstants.RuleVersionPropertyKey] = rule.Version.ToString(CultureInfo.InvariantCulture);
 
             // Rule properties and the rule id and version win over tag and instance properties
             // with the same key, because instance entries are only added when the key is missing.
@@ -233,8 +233,8 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 Filters = Filters.Properties | Filters.Active,
                 Properties = new Dictionary<string, string>
                 {
-                    ["nitagruleRuleId"] = oldRule.Id,
-                    ["nitagruleRuleVersion"] = oldRule.Version.ToString(CultureInfo.InvariantCulture)
+                    [RulePropertyConstants.RuleIdPropertyKey] = oldRule.Id,
+                    [RulePropertyConstants.RuleVersionPropertyKey] = oldRule.Version.ToString(CultureInfo.InvariantCulture)
                 },
                 Active = true
             };
@@ -292,7 +292,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                     Filters = Filters.Properties,
                     Properties = new Dictionary<string, string>
                     {
-                        {"nitagruleRuleId", ruleId}
+                        {RulePropertyConstants.RuleIdPropertyKey, ruleId}
                     }
                 };
 

@@ -144,7 +144,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             // notification requests and one rule-manager query.
             if (!_fileSystem.Directory.Exists(_predefinedRuleDirectoryPath))
             {
-                _traceLogger.Log(_predefinedRulesInfoTracepoint, $"Skipping load predefined rules, directory does not exist: {_predefinedRuleDirectoryPath}");
+                _traceLogger.Log(_predefinedRulesInfoTracepoint, $"{MissingRuleFolderInfo}: {_predefinedRuleDirectoryPath}");
                 return;
             }
 
@@ -591,7 +591,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             var predefinedNotificationId = string.Empty;
             // When the properties are null the result stays empty. When the key is missing,
             // TryGetValue sets the result to null. Callers test both cases with IsNullOrEmpty.
-            properties?.TryGetValue("ninotificationPredefinedNotificationId", out predefinedNotificationId);
+            properties?.TryGetValue(TagRuleEngineService.PredefinedNotificationId, out predefinedNotificationId);
             return predefinedNotificationId;
         }
 
@@ -691,7 +691,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                         Filters = Filters.PropertiesMatch | Filters.Workspaces,
                         Properties = new Dictionary<string, string>
                         {
-                            ["nitagrulePredefinedRuleId"] = predefinedRuleId
+                            [TagRuleEngineService.PredefinedRuleId] = predefinedRuleId
                         },
                         Workspaces = workspacesToCheck
                     };
@@ -748,7 +748,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
         private static string GetPredefinedRuleId(IReadOnlyDictionary<string, string> properties)
         {
             var predefinedRuleId = string.Empty;
-            properties?.TryGetValue("nitagrulePredefinedRuleId", out predefinedRuleId);
+            properties?.TryGetValue(TagRuleEngineService.PredefinedRuleId, out predefinedRuleId);
             return predefinedRuleId;
         }
 

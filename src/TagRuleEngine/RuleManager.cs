@@ -213,7 +213,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                     var error = Authorization.ValidateAuth(authResult, rule.Workspace, rulePrivilegeChecker.Result);
                     if (error != null)
                     {
-                        partialResultError.AddInnerError(error, "TagRule", rule.Id);
+                        partialResultError.AddInnerError(error, TagRuleResourceType.Type, rule.Id);
                         authorizationFailIds.Add(rule.Id);
                     }
                 }
@@ -230,7 +230,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 // These IDs are reported as not found alongside any authorization failures.
                 foreach (string id in notFoundIds)
                 {
-                    partialResultError.AddInnerError(new Error(ErrorCodes.TagRuleEngineRuleNotFound), "TagRule", id);
+                    partialResultError.AddInnerError(new Error(ErrorCodes.TagRuleEngineRuleNotFound), TagRuleResourceType.Type, id);
                 }
 
                 // Cache entries are refreshed for records the store did change, even when
@@ -307,7 +307,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                     ResultTuple<RuleRecord> rule = GetRuleWithoutAuthentication(id);
                     if (rule.HasError)
                     {
-                        partialResultError.AddInnerError(rule.Error, "TagRule", id);
+                        partialResultError.AddInnerError(rule.Error, TagRuleResourceType.Type, id);
                         authorizationFailIds.Add(id);
                     }
                     else
@@ -315,7 +315,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                         Error error = Authorization.ValidateAuth(authResult, rule.Result.Workspace, rulePrivilegeChecker.Result);
                         if (error != null)
                         {
-                            partialResultError.AddInnerError(error, "TagRule", id);
+                            partialResultError.AddInnerError(error, TagRuleResourceType.Type, id);
                             authorizationFailIds.Add(id);
                         }
                     }
@@ -388,7 +388,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 if (getRuleResult.HasError)
                 {
                     failedIds.Add(id);
-                    partialResultError.AddInnerError(getRuleResult.Error, "TagRule", id);
+                    partialResultError.AddInnerError(getRuleResult.Error, TagRuleResourceType.Type, id);
                 }
                 else
                 {

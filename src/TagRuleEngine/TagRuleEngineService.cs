@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.WebSockets;
 using System.Threading;
 using System.Threading.Tasks;
+using NationalInstruments.Internal;
 using NationalInstruments.Skyline.MessageBus;
 using NationalInstruments.Skyline.MessageBus.Auth;
 using NationalInstruments.Skyline.MessageBus.Errors;
@@ -328,7 +329,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
         {
             return HttpUtility.CreateHttpResponse(request, new RootEndpointResponse
             {
-                Version = "23.5.1.49187",
+                Version = NIAssemblyInfo.FileVersion,
                 VersionDictionary = new Dictionary<string, object>
                 {
                     ["v1"] = new V1Operations()

@@ -180,7 +180,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
 
             // Severity must be 0 to 4. The check comes before the default so that 0 can still be
             // replaced.
-            if (Condition.SeverityLevel < 0 || Condition.SeverityLevel > 4)
+            if (Condition.SeverityLevel < 0 || Condition.SeverityLevel > TagRuleEngineService.MaximumSeverityLevel)
             {
                 return new Error(ErrorCodes.TagRuleEngineInvalidSeverityLevel);
             }
