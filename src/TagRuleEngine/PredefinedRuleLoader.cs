@@ -14,9 +14,7 @@ using NationalInstruments.Skyline.SkylineUtilities;
 using NationalInstruments.Skyline.TagRuleEngine.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using JsonSerializerSettings = Newtonsoft.Json.JsonSerializerSettings;
 using NationalInstruments.Skyline.MessageBus.Auth;
-using TraceLogger = NationalInstruments.Skyline.MessageBus.TraceLogger;
 
 namespace NationalInstruments.Skyline.TagRuleEngine
 {

@@ -4,6 +4,7 @@ using NationalInstruments.Skyline.MessageBus.Auth;
 using NationalInstruments.Skyline.MessageBus.Errors;
 using NationalInstruments.Skyline.MessageBus.Interfaces;
 using NationalInstruments.Skyline.SkylineMessageLibrary.TagInfoMessages;
+using NationalInstruments.Skyline.SkylineMessageLibrary.TagIngestionMessages;
 using NationalInstruments.Skyline.SkylineMessageLibrary.TagMessageObjects;
 using NationalInstruments.Skyline.SkylineMessageLibrary.TagRuleEngineMessages;
 using NationalInstruments.Skyline.SkylineUtilities;
@@ -19,10 +20,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using IAlarmInstanceManager = NationalInstruments.Skyline.TagRuleEngine.Interfaces.IAlarmInstanceManager;
-using SkylineMessageLibraryTagCurrentValueMessagesMessageExtensions = NationalInstruments.Skyline.SkylineMessageLibrary.TagCurrentValueMessages.MessageExtensions;
-using SkylineMessageLibraryTagIngestionMessagesMessageExtensions = NationalInstruments.Skyline.SkylineMessageLibrary.TagIngestionMessages.MessageExtensions;
-using SkylineMessageLibraryTagInfoMessagesMessageExtensions = NationalInstruments.Skyline.SkylineMessageLibrary.TagInfoMessages.MessageExtensions;
-using TagCurrentValueMessagesMessageExtensions = NationalInstruments.Skyline.SkylineMessageLibrary.TagCurrentValueMessages.MessageExtensions;
 
 namespace NationalInstruments.Skyline.TagRuleEngine
 {
@@ -681,7 +678,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             var request = new TagInfoQueryTagsRequest(new List<string> { rule.SearchPath }, null, null, skip, TagQueryPageSize, false, new List<string>() { rule.Workspace });
             request.Header.ApiKey = sessionKey;
             var queryTagsMessage = _service.PublishSynchronousMessage(request);
-            var response = queryTagsMessage == null ? null : SkylineMessageLibraryTagIngestionMessagesMessageExtensions.ToTagInfoQueryTagsResponse(queryTagsMessage);
+            var response = queryTagsMessage?.ToTagInfoQueryTagsResponse();
             if (response == null)
             {
                 _traceLogger.Error("Tag service did not respond to the rule engine when trying to query tags after creating or updating a rule.");
@@ -712,7 +709,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
             var cvRequest = new SkylineMessageLibrary.TagCurrentValueMessages.TagCvQueryCurrentValuesByPathRequest(tagMap.Keys.ToList(), false, rule.Workspace);
             cvRequest.Header.ApiKey = sessionKey;
             var cvMessage = _service.PublishSynchronousMessage(cvRequest);
-            var cvResponse = cvMessage == null ? null : SkylineMessageLibraryTagIngestionMessagesMessageExtensions.ToTagCvQueryCurrentValuesByPathResponse(cvMessage);
+            var cvResponse = cvMessage?.ToTagCvQueryCurrentValuesByPathResponse();
             if (cvResponse == null)
             {
                 _traceLogger.Error("Tag service did not respond to the rule engine when trying to query tags after creating or updating a rule.");

@@ -35,7 +35,6 @@ using NationalInstruments.Skyline.TagRuleEngine.Http.Requests;
 using NationalInstruments.Skyline.TagRuleEngine.Http.Responses;
 using NationalInstruments.Skyline.TagRuleEngine.Interfaces;
 using NationalInstruments.Skyline.WebSocketUtilities;
-using File = System.IO.File;
 
 namespace NationalInstruments.Skyline.TagRuleEngine
 {

@@ -8,7 +8,6 @@ using NationalInstruments.Skyline.TagRuleEngine.Errors;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using NationalInstruments.Skyline.MessageBus;
-using InvalidOperationException = System.InvalidOperationException;
 using MessageBusError = NationalInstruments.Skyline.MessageBus.Error;
 
 namespace NationalInstruments.Skyline.TagRuleEngine.DataObjects
