@@ -68,7 +68,7 @@ namespace NationalInstruments.Skyline.TagRuleEngine
                 return new Error(SkylineErrorCodes.UnknownWorkspace, workspaceId);
             }
 
-            if (!allowDisabled && !(workspace.Enabled))
+            if (!allowDisabled && !workspace.Enabled)
             {
                 return new Error(SkylineErrorCodes.WorkspaceDisabled, workspaceId);
             }
